@@ -1,0 +1,400 @@
+namespace TMachInfo
+{
+    using System;
+    using libTMachInfo;
+    using Microsoft.Win32;
+
+
+    public class CProcCmd {
+
+        //--------------------------------------------------------
+        // 
+        //--------------------------------------------------------
+        static int m_cImport = 0;
+
+        static string m_sInfoWMI = null;
+        static bool m_fDebug = false;
+
+
+        private bool GetInfoWMI_XML(ref string sInfoWMI_XML)
+        {
+            if( m_sInfoWMI == null )
+            {
+                CInfoWMI c = new CInfoWMI();
+                c.GatherInfo(ref sInfoWMI_XML);
+                m_sInfoWMI = sInfoWMI_XML;
+            }
+            else
+            {
+                sInfoWMI_XML = m_sInfoWMI;
+            }
+
+            return true;
+        }
+
+        static string m_sCultureInfoPreferred = null;
+        static string m_sProxyURI             = null;
+
+        /// <summary>The central controller for processing each method in the script.</summary>
+        /// <param name="sCmdXML">Serialized xml string describes command name and parameters.</param>
+        /// <returns>Return serialized xml string to the script with return code and return values.</returns>
+        public string ProcCmd(string sCmdXML)
+        {
+            string sRespXML = "";
+
+            try
+            {
+
+                CSerializeXML id = new CSerializeXML();
+
+                string sCmdName = null;
+                string[] sCmdParams = null;
+
+                id.DeSerializeCmdXML(ref sCmdName, ref sCmdParams, sCmdXML);
+
+                if( sCmdName == "Init" )
+                {
+                    id.SerializeRespXML(ref sRespXML, 0, new string[1]{((int)m_cImport).ToString()});
+                }
+                else if( sCmdName == "Battery.SerialNum.ACPI" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+
+                    string sBatteryNum = sCmdParams[0];
+                    uint nBatteryNum = Convert.ToUInt32(sBatteryNum);
+                    if (nBatteryNum != 0) { nBatteryNum = 1; }
+
+                    CBatteryACPI clsBattery = new CBatteryACPI();
+                    string sRetVal = clsBattery.GetBatterySerialNumber(nBatteryNum);
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                }
+                else if( sCmdName == "Battery.SerialNum.WMI" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+
+                    
+                    CBatteryWMI clsBattery = new CBatteryWMI();
+                    string sRetVal = clsBattery.GetBatterySerialNumber();
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                }
+                else if( sCmdName == "Date.FirstBoot" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+
+                    CFirstBoot clsDate = new CFirstBoot();
+                    string sRetVal = clsDate.getDateFirstBoot();
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                }
+                else if( sCmdName == "Enable.Run" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+                    string sPath = "$Revision: 1.74 $";
+
+                    if( sCmdParams.Length > 0 )
+                    {
+                        CRunStartup crs = new CRunStartup();
+                        
+                        // Actual bin dir location is not consistent depends on the install location.
+                        string sPathBin = null;
+                        crs.GetDirService(ref sPathBin);
+                        sPath = string.Format("\"{0}\\{1}\" {2}", sPathBin, "SolvimexServiceStation.exe", "/hide:60");
+
+                        if ( Boolean.Parse(sCmdParams[0]) )
+                        {
+                            if( !crs.EnableRunAtStartup(sPath) )
+                            {
+                                rc = CMachInfo.ReturnCode.unknownWMI;
+                            };
+                        }
+                        else
+                        {
+                            if( !crs.DisableRunAtStartup(sPath) )
+                            {
+                                rc = CMachInfo.ReturnCode.unknownWMI;
+                            };
+                        }
+                    }
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sPath});
+                }
+                else if( sCmdName == "File.Delete" )
+                {
+                    string sPathFile = sCmdParams[0];
+
+                    CFileInfo c = new CFileInfo();
+                    CMachInfo.ReturnCode rc = c.DeleteFile(sPathFile);
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                }
+                else if( sCmdName == "File.Ver" )
+                {
+                    CFileInfo c = new CFileInfo();
+
+                    string sVer = "";
+                    CMachInfo.ReturnCode rc = c.GetFileVersion(ref sVer, sCmdParams[0]);
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sVer} );
+                }
+                else if( sCmdName == "File.DateTime" )
+                {
+                    CFileInfo c = new CFileInfo();
+
+                    string sFileDateTime = "";
+                    CMachInfo.ReturnCode rc = c.GetFileDateTime(ref sFileDateTime, sCmdParams[0]);
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sFileDateTime});
+                }
+                else if( sCmdName == "File.Size" )
+                {
+                    CFileInfo c = new CFileInfo();
+
+                    long nFileSize = 0;
+                    CMachInfo.ReturnCode rc = c.GetFileSize(ref nFileSize, sCmdParams[0]);
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{nFileSize.ToString()} );
+                }
+                //----------------------------------------------
+                // WMI start
+                //----------------------------------------------
+                else if( sCmdName == "GetValueWMI" )
+                {
+                    // WMI
+                    string sInfoWMI = "";
+                    GetInfoWMI_XML( ref sInfoWMI );
+                    CCmdGet clsCmdGet = new CCmdGet();
+                    string sRetVal = clsCmdGet.GetValueWMI( sCmdParams[0], sInfoWMI);
+                    CMachInfo.ReturnCode rc = 0;
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                }
+                else if( sCmdName == "GetValuesWMI" )
+                {
+                    // WMI
+                    string sInfoWMI = "";
+                    GetInfoWMI_XML( ref sInfoWMI );
+
+                    CCmdGet clsCmdGet = new CCmdGet();
+
+                    string[] astrValues = clsCmdGet.GetValuesWMI( sCmdParams[0], sInfoWMI );                    
+
+                    if( astrValues == null )
+                    {
+                        // Graceful way for no data found.
+                        astrValues = new string[1]{""};
+                    }
+
+                    CMachInfo.ReturnCode rc = 0;
+
+                    id.SerializeRespXML(ref sRespXML, rc, astrValues);
+                }
+                //----------------------------------------------
+                // WMI end
+                //----------------------------------------------
+
+                //-------------------------------------------
+                // Registry Start
+                //-------------------------------------------
+                else if( sCmdName == "Reg.Read" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+                    string sRetVal = "";
+
+                    if( sCmdParams.Length == 2 )
+                    {
+                        CCmdReg clsReg = new CCmdReg();
+                        rc = clsReg.ReadReg(ref sRetVal, sCmdParams[0], sCmdParams[1]);
+                    }
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                }
+                else if( sCmdName == "Reg.Write" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+                    if( sCmdParams.Length == 3 )
+                    {
+                        CCmdReg clsReg = new CCmdReg();
+                        rc = clsReg.WriteReg(sCmdParams[0], sCmdParams[1], sCmdParams[2], RegistryValueKind.String);
+                    }
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                }
+                else if( sCmdName == "Reg.WriteDword" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+                    if( sCmdParams.Length == 3 )
+                    {
+                        CCmdReg clsReg = new CCmdReg();
+                        rc = clsReg.WriteReg(sCmdParams[0], sCmdParams[1], sCmdParams[2], RegistryValueKind.DWord);
+                    }
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                }
+                else if( sCmdName == "Reg.EnumRegSubKeys" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+
+                    string[] sArRegKeys = null;
+                    if( sCmdParams.Length == 1 )
+                    {
+                        CCmdReg clsReg = new CCmdReg();
+                        rc = clsReg.EnumRegSubKeys(ref sArRegKeys, sCmdParams[0]);
+                    }
+
+                    if( sArRegKeys != null )
+                    {
+                        id.SerializeRespXML(ref sRespXML, rc, sArRegKeys);
+                    }
+                    else
+                    {
+                        id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                    }
+                }
+                else if( sCmdName == "Reg.EnumRegNames" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+
+                    string[] sArRegNames = null;
+                    if( sCmdParams.Length == 1)
+                    {
+                        CCmdReg clsReg = new CCmdReg();
+                        rc = clsReg.EnumRegNames(ref sArRegNames, sCmdParams[0]);
+                    }
+
+                    if( sArRegNames != null )
+                    {
+                        id.SerializeRespXML(ref sRespXML, rc, sArRegNames );
+                    }
+                    else
+                    {
+                        id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                    }
+                }
+                else if( sCmdName == "Reg.Delete" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+                    if( sCmdParams.Length == 2 )
+                    {
+                        CCmdReg clsReg = new CCmdReg();
+                        rc = clsReg.DelReg(sCmdParams[0], sCmdParams[1]);
+                    }
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                }
+                //-------------------------------------------
+                // Registry End
+                //-------------------------------------------
+                else if( sCmdName == "Region" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+
+                    // WMI
+                    string sInfoWMI = "";
+                    GetInfoWMI_XML( ref sInfoWMI );
+
+                    CPartNumManager pnm = new CPartNumManager();
+                    pnm.Initialize(sInfoWMI);
+
+                    string sRetVal = pnm.Region;
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                }
+                else if( sCmdName == "Get.UpdatesXML" )
+                {
+                    // param[0] = [bool]fPreferNetworkContent;
+                    bool fPreferNetworkContent = false;
+
+                    if( sCmdParams.Length == 1 )
+                    {   
+                        fPreferNetworkContent = (sCmdParams[0].ToString() == "True" ? true : false);  // Data comes in sometime as "True"/"False", or 1/0
+                       fPreferNetworkContent = Boolean.Parse(sCmdParams[0].ToString());
+                    }
+
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.fileNotFound;
+                    
+                    string sContent = null;
+                    if( fPreferNetworkContent )
+                    {
+                        string sInfoWMI = null;
+                        GetInfoWMI_XML( ref sInfoWMI );
+
+                        CUpdatesXML uxml = new CUpdatesXML();
+                        if( m_sProxyURI != null )
+                        {
+                            uxml.SetProxyURI(m_sProxyURI);
+                        }
+
+                        if( uxml.GetUpdatesXML(ref sContent, sInfoWMI, m_sCultureInfoPreferred) )
+                        {
+                            if( sContent != null )
+                            {
+                                rc = CMachInfo.ReturnCode.successRes;
+                            }
+                            else 
+                            {
+                                rc = CMachInfo.ReturnCode.unknownWMI;
+                            }
+                        }
+                        else
+                        {
+                            if( uxml.m_fErrNetwork )
+                            {
+                                rc = CMachInfo.ReturnCode.errNetwork;
+                            }
+                            if( uxml.m_fErrValidation )
+                            {
+                                rc = CMachInfo.ReturnCode.errValidation;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // Grab from cache to avoid unnecessary network access.
+                        CUpdatesXML uxml = new CUpdatesXML();
+                        if( uxml.GetUpdatesFromCache(ref sContent) )
+                        {
+                            rc = CMachInfo.ReturnCode.successRes;
+                        }
+                    }
+
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sContent});
+                }
+                else if( sCmdName == "Set.CultureInfo" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+
+                    if( sCmdParams.Length == 1 )
+                    {
+                        m_sCultureInfoPreferred = sCmdParams[0];
+                    }
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{m_sCultureInfoPreferred});
+                }
+                else if( sCmdName == "Set.ProxyURI" )
+                {
+                    CMachInfo.ReturnCode rc = 0;
+
+                    if( sCmdParams.Length == 1 )
+                    {
+                        if( sCmdParams[0].Length > 0 )
+                        {
+                            m_sProxyURI = sCmdParams[0];
+                        }
+                        else
+                        {
+                            m_sProxyURI = null;
+                        }
+                    }
+                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{m_sProxyURI ?? "none"});
+                }
+            }
+            catch( Exception )
+            {
+                ;
+            }
+
+
+            return sRespXML;
+        }
+    }
+}
