@@ -63,7 +63,8 @@ namespace TMachInfo
             const uint IOC_IN       = 0x80000000; 
             const uint IOC_VENDOR   = 0x18000000; 
             const uint SIO_UDP_CONNRESET  = IOC_IN | IOC_VENDOR | 12; 
-            m_Sock.IOControl(unchecked((int)SIO_UDP_CONNRESET), new byte[] { Convert.ToByte(false) }, null);    
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)   // Windows-only control code
+                m_Sock.IOControl(unchecked((int)SIO_UDP_CONNRESET), new byte[] { Convert.ToByte(false) }, null);    
 
             return m_Sock;
         }    

@@ -1,0 +1,91 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using libTMachInfo;
+using Microsoft.Win32;
+using TMachInfo;
+
+namespace Tests
+{
+    /// <summary>
+    /// One TMachInfo engine for the whole run, started as TMachInfoService starts it
+    /// (CThreadProc on a test port), answering datagrams like the host's scripts send.
+    /// </summary>
+    public class ServiceFixture : TestRegistry
+    {
+        public const int N_PORT = 41233;
+        public static readonly string s_sAllUsers = Path.Combine(Path.GetTempPath(), "tsu-allusers-" + Guid.NewGuid().ToString("N"));
+        static bool s_fStarted;
+
+        public static void SetHklm(string sKey, string sName, object oValue)
+        {
+            using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(sKey))
+                rk.SetValue(sName, oValue);
+        }
+
+        public static string GetHklm(string sKey, string sName)
+        {
+            object o = Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + sKey, sName, null);
+            return o == null ? null : o.ToString();
+        }
+
+        /// <summary>The same rule the service keeps for its own settings (CRegFix).</summary>
+        public static string Fixed(string sKey)
+        {
+            CRegFix.FixSubKey(ref sKey);
+            return sKey;
+        }
+
+        public static void Start()
+        {
+            lock (typeof(ServiceFixture))
+            {
+                if (s_fStarted) return;
+                s_fStarted = true;
+                Directory.CreateDirectory(s_sAllUsers);
+                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", s_sAllUsers);
+                SetHklm(Fixed(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"), "SolvimexServiceStation", "station.exe");
+                SetHklm(@"SOFTWARE\Solvimex\TSU\TSS", "AccessAgreementAccepted", 1);
+                string sBoard = Path.Combine(s_sAllUsers, "TosBulletinBoard");
+                File.Copy("/bin/sleep", sBoard);
+                Process.Start(sBoard, "120");
+                Thread.Sleep(300);
+
+                new Thread(() => CThreadProc.RunInstance(N_PORT)) { IsBackground = true }.Start();
+                for (int i = 0; i < 50 && GetHklm(@"SOFTWARE\Solvimex\TSU\TSS", "TosAppPoll") == null; i++)
+                    Thread.Sleep(100);
+            }
+        }
+
+        public static CMachInfo.ReturnCode Send(out string[] sValues, int nPort, string sCmd, params string[] sParams)
+        {
+            CSerializeXML id = new CSerializeXML();
+            string sCmdXML = null;
+            id.SerializeCmdXML(ref sCmdXML, sCmd, sParams);
+            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                udp.Client.ReceiveTimeout = 10000;
+                byte[] rgTx = Encoding.ASCII.GetBytes(sCmdXML);
+                udp.Send(rgTx, rgTx.Length, new IPEndPoint(IPAddress.Loopback, nPort));
+                IPEndPoint ep = null;
+                CMachInfo.ReturnCode rc = 0;
+                sValues = null;
+                id.DeSerializeRespXML(ref rc, ref sValues, Encoding.UTF8.GetString(udp.Receive(ref ep)));
+                return rc;
+            }
+        }
+
+        /// <summary>Sends a command to the engine and gives its first value.</summary>
+        public static string Send(out CMachInfo.ReturnCode rc, string sCmd, params string[] sParams)
+        {
+            Start();
+            string[] sValues;
+            rc = Send(out sValues, N_PORT, sCmd, sParams);
+            return sValues.Length > 0 ? sValues[0] : null;
+        }
+    }
+}
