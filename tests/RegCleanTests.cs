@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class RegCleanTests : TestRegistry
+    public class RegCleanTests : TestEnv
     {
         const string S_RUN = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
 

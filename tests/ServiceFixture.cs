@@ -15,10 +15,10 @@ namespace Tests
     /// One TMachInfo engine for the whole run, started as TMachInfoService starts it
     /// (CThreadProc on a test port), answering datagrams like the host's scripts send.
     /// </summary>
-    public class ServiceFixture : TestRegistry
+    public class ServiceFixture : TestEnv
     {
         public const int N_PORT = 41233;
-        public static readonly string s_sAllUsers = Path.Combine(Path.GetTempPath(), "tsu-allusers-" + Guid.NewGuid().ToString("N"));
+        public static readonly string s_sAllUsers = Path.Combine(s_sDir, "allusers");
         static bool s_fStarted;
 
         public static void SetHklm(string sKey, string sName, object oValue)

@@ -11,7 +11,7 @@ using static Tests.ServiceFixture;
 
 namespace Tests
 {
-    public class ServiceTests : TestRegistry
+    public class ServiceTests : TestEnv
     {
         const string S_TSS = @"SOFTWARE\Solvimex\TSU\TSS";
 
@@ -148,7 +148,7 @@ namespace Tests
         public void StartsUnderMonoServiceAndStopsOnSigterm()
         {
             const int nPort = 41234;
-            string sDir = Path.Combine(s_sAllUsers + "-svc");
+            string sDir = Path.Combine(s_sDir, "svc");
             Directory.CreateDirectory(sDir);
             string sLock = Path.Combine(sDir, "lock");
             SetHklm(Fixed(@"SOFTWARE\Solvimex\TSU\Updates"), "nPortBind", nPort.ToString());
