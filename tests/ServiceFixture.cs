@@ -50,6 +50,7 @@ namespace Tests
                 Environment.SetEnvironmentVariable("ALLUSERSPROFILE", s_sAllUsers);
                 SetHklm(Fixed(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"), "SolvimexServiceStation", "station.exe");
                 SetHklm(@"SOFTWARE\Solvimex\TSU\TSS", "AccessAgreementAccepted", 1);
+                SetHklm(Fixed(@"SOFTWARE\Solvimex\TSU\Updates"), "nPortBind", N_PORT.ToString());
                 string sBoard = Path.Combine(s_sAllUsers, "TosBulletinBoard");
                 File.Copy("/bin/sleep", sBoard);
                 Process.Start(sBoard, "120");
