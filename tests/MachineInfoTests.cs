@@ -15,12 +15,8 @@ namespace Tests
 
         public static string[] Proc(string sCmd, params string[] sParams)
         {
-            CSerializeXML id = new CSerializeXML();
-            string sCmdXML = null;
-            id.SerializeCmdXML(ref sCmdXML, sCmd, sParams);
-            RC rc = 0;
-            string[] sValues = null;
-            id.DeSerializeRespXML(ref rc, ref sValues, new CProcCmd().ProcCmd(sCmdXML));
+            RC rc;
+            string[] sValues = ProcCmd(out rc, sCmd, sParams);
             Assert.Equal(RC.successRes, rc);
             return sValues;
         }

@@ -80,6 +80,18 @@ namespace Tests
             }
         }
 
+        /// <summary>Hands a command to CProcCmd as the engine does.</summary>
+        public static string[] ProcCmd(out CMachInfo.ReturnCode rc, string sCmd, params string[] sParams)
+        {
+            CSerializeXML id = new CSerializeXML();
+            string sCmdXML = null;
+            id.SerializeCmdXML(ref sCmdXML, sCmd, sParams);
+            rc = 0;
+            string[] sValues = null;
+            id.DeSerializeRespXML(ref rc, ref sValues, new CProcCmd().ProcCmd(sCmdXML));
+            return sValues;
+        }
+
         /// <summary>Sends a command to the engine and gives its first value.</summary>
         public static string Send(out CMachInfo.ReturnCode rc, string sCmd, params string[] sParams)
         {
