@@ -5,7 +5,7 @@
 // signature on the first line (RSA over the feed's MD5, as TMachInfo's CVerify checks it), then
 // the feed; a request sent through a proxy is answered the same. The key pair is made at first
 // start and kept in DATA_DIR/key.xml; DATA_DIR/pubkey.xml is its public key, for
-// Updates\REGION\PubKeys. The URL of the last request is kept in DATA_DIR/last-query.txt. POST
+// Updates\REGION\PubKeys. The URL of the last GET is kept in DATA_DIR/last-query.txt. POST
 // stores its body (a health log) in DATA_DIR/health/, named SERIAL-FILE from the query's sn and
 // file.
 namespace UpdatesServer
@@ -72,7 +72,6 @@ namespace UpdatesServer
                 if (sHeader.StartsWith("Expect: 100-continue", StringComparison.OrdinalIgnoreCase))
                     stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
             }
-            File.WriteAllText(Path.Combine(sDataDir, "last-query.txt"), sUrl);
             Console.WriteLine("{0} {1}", sMethod, sUrl);
 
             string sResp;
@@ -88,6 +87,7 @@ namespace UpdatesServer
             }
             else
             {
+                File.WriteAllText(Path.Combine(sDataDir, "last-query.txt"), sUrl);
                 string sFeed = File.ReadAllText(sFeedFile, Encoding.UTF8);
                 byte[] rgbDigest = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(sFeed));
                 sResp = Convert.ToBase64String(rsa.SignData(rgbDigest, "MD5")) + "\n" + sFeed;
