@@ -26,6 +26,7 @@ namespace Alerts
         private Label m_lblNotificationLevelValue;
 
         private const int N_LBOX_VERT_MARGIN = 2; // applied above and below the item that is drawn in the box
+        private static readonly System.Drawing.Color CLR_SOLVIMEX_RED = System.Drawing.Color.FromArgb(204, 0, 0);
 
         /// <summary> 
         /// Clean up any resources being used.
