@@ -80,28 +80,26 @@ namespace TMachInfo
             });
         }
 
-        public CMachInfo.ReturnCode EnumRegSubKeys(ref string[] sArRegKeys, string sKey)
+        private static CMachInfo.ReturnCode EnumReg(ref string[] sArNames, string sKey, Func<RegistryKey, string[]> list)
         {
             string[] sArRead = null;
             CMachInfo.ReturnCode rc = Run(sKey, false, false, delegate(RegistryKey rk)
             {
-                sArRead = rk.GetSubKeyNames();
+                sArRead = list(rk);
                 return CMachInfo.ReturnCode.Success;
             });
-            sArRegKeys = sArRead;
+            sArNames = sArRead;
             return rc;
+        }
+
+        public CMachInfo.ReturnCode EnumRegSubKeys(ref string[] sArRegKeys, string sKey)
+        {
+            return EnumReg(ref sArRegKeys, sKey, rk => rk.GetSubKeyNames());
         }
 
         public CMachInfo.ReturnCode EnumRegNames(ref string[] sArRegNames, string sKey)
         {
-            string[] sArRead = null;
-            CMachInfo.ReturnCode rc = Run(sKey, false, false, delegate(RegistryKey rk)
-            {
-                sArRead = rk.GetValueNames();
-                return CMachInfo.ReturnCode.Success;
-            });
-            sArRegNames = sArRead;
-            return rc;
+            return EnumReg(ref sArRegNames, sKey, rk => rk.GetValueNames());
         }
 
         /// <summary>Deletes the value sName of the key.</summary>
