@@ -18,7 +18,6 @@ namespace Tests
     public class ServiceFixture : TestEnv
     {
         public const int N_PORT = 41233;
-        public static readonly string s_sAllUsers = Path.Combine(s_sDir, "allusers");
         static bool s_fStarted;
 
         public static void SetHklm(string sKey, string sName, object oValue)
@@ -46,15 +45,14 @@ namespace Tests
             {
                 if (s_fStarted) return;
                 s_fStarted = true;
-                Directory.CreateDirectory(s_sAllUsers);
-                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", s_sAllUsers);
                 SetHklm(Fixed(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"), "SolvimexServiceStation", "station.exe");
                 SetHklm(@"SOFTWARE\Solvimex\TSU\TSS", "AccessAgreementAccepted", 1);
                 SetHklm(Fixed(@"SOFTWARE\Solvimex\TSU\Updates"), "nPortBind", N_PORT.ToString());
                 string sBoard = Path.Combine(s_sAllUsers, "TosBulletinBoard");
                 File.Copy("/bin/sleep", sBoard);
                 Process.Start(sBoard, "120");
-                Thread.Sleep(300);
+                for (int i = 0; i < 50 && Process.GetProcessesByName("TosBulletinBoard").Length == 0; i++)
+                    Thread.Sleep(100);
 
                 new Thread(() => CThreadProc.RunInstance(N_PORT)) { IsBackground = true }.Start();
                 for (int i = 0; i < 50 && GetHklm(@"SOFTWARE\Solvimex\TSU\TSS", "TosAppPoll") == null; i++)

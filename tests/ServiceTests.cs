@@ -143,34 +143,42 @@ namespace Tests
             Assert.ThrowsAny<Exception>(() => cmi.ReadRegistry(ref n, @"HKLM\Software\Solvimex\TPHM", "Missing"));
         }
 
-        /// <summary>The real start: mono-service runs TMachInfo.exe; SIGTERM calls OnStop, which frees the port.</summary>
+        /// <summary>
+        /// The real start: mono-service runs TMachInfo.exe, with a registry of its own holding only
+        /// nPortBind; SIGTERM calls OnStop, which frees the port.
+        /// </summary>
         [Fact]
         public void StartsUnderMonoServiceAndStopsOnSigterm()
         {
             const int nPort = 41234;
             string sDir = Path.Combine(s_sDir, "svc");
-            Directory.CreateDirectory(sDir);
+            string sUpdates = Path.Combine(sDir, "registry", "LocalMachine", Fixed(@"software\solvimex\tsu\updates").ToLowerInvariant().Replace('\\', '/'));
+            Directory.CreateDirectory(sUpdates);
+            File.WriteAllText(Path.Combine(sUpdates, "values.xml"), "<values><value name=\"nPortBind\" type=\"string\">" + nPort + "</value></values>");
             string sLock = Path.Combine(sDir, "lock");
+            string sExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TMachInfo.exe");
+            ProcessStartInfo psi = new ProcessStartInfo("mono-service", string.Format("-l:{0} -d:{1} {2}", sLock, sDir, sExe)) { UseShellExecute = false };
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(sDir, "registry");
+            Process.Start(psi).WaitForExit();
+
+            string[] sValues = null;
+            for (int i = 0; i < 50 && sValues == null; i++)
+            {
+                try { Send(out sValues, nPort, "Init"); } catch (SocketException) { Thread.Sleep(200); }
+            }
+            Assert.Equal(new[] { "0" }, sValues);
+
+            Process.Start("kill", File.ReadAllText(sLock).Trim()).WaitForExit();
+            bool fFreed = false;
+            for (int i = 0; i < 100 && !fFreed; i++)
+            {
+                Thread.Sleep(200);
+                try { new UdpClient(new IPEndPoint(IPAddress.Loopback, nPort)).Close(); fFreed = true; } catch (SocketException) { }
+            }
+            Assert.True(fFreed);
             SetHklm(Fixed(@"SOFTWARE\Solvimex\TSU\Updates"), "nPortBind", nPort.ToString());
             try
             {
-                string sExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TMachInfo.exe");
-                Process.Start("mono-service", string.Format("-l:{0} -d:{1} {2}", sLock, sDir, sExe)).WaitForExit();
-                string[] sValues = null;
-                for (int i = 0; i < 50 && sValues == null; i++)
-                {
-                    try { Send(out sValues, nPort, "Init"); } catch (SocketException) { Thread.Sleep(200); }
-                }
-                Assert.Equal(new[] { "0" }, sValues);
-
-                Process.Start("kill", File.ReadAllText(sLock).Trim()).WaitForExit();
-                bool fFreed = false;
-                for (int i = 0; i < 100 && !fFreed; i++)
-                {
-                    Thread.Sleep(200);
-                    try { new UdpClient(new IPEndPoint(IPAddress.Loopback, nPort)).Close(); fFreed = true; } catch (SocketException) { }
-                }
-                Assert.True(fFreed);
                 Assert.ThrowsAny<Exception>(() => { int n = 0; new CMachInfo { m_nTimeoutMS = 500 }.ReadRegistry(ref n, @"HKLM\Software\Solvimex\TPHM", "Active"); });
             }
             finally

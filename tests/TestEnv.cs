@@ -7,16 +7,18 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Points Mono's registry at a fresh folder before any test touches HKLM, and the WMI
-    /// stand-in at the test machine's data (the service gathers it once).
+    /// Points Mono's registry at a fresh folder before any test touches HKLM, ALLUSERSPROFILE at
+    /// another, and the WMI stand-in at the test machine's data (the service gathers it once).
     /// </summary>
     public abstract class TestEnv
     {
         public static readonly string s_sDir = Path.Combine(Path.GetTempPath(), "tsu-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string s_sAllUsers = Path.Combine(s_sDir, "allusers");
 
         static TestEnv()
         {
-            Directory.CreateDirectory(s_sDir);
+            Directory.CreateDirectory(s_sAllUsers);
+            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", s_sAllUsers);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(s_sDir, "registry"));
             string sWmi = Path.Combine(s_sDir, "wmi.xml");
             File.WriteAllText(sWmi, @"<WMI>
