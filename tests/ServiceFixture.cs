@@ -19,6 +19,8 @@ namespace Tests
     {
         public const int N_PORT = 41233;
         static bool s_fStarted;
+        /// <summary>TosAppPoll and BBRun right after the engine's first poll.</summary>
+        public static string s_sPollAtStart, s_sBBRunAtStart;
 
         public static void SetHklm(string sKey, string sName, object oValue)
         {
@@ -54,9 +56,17 @@ namespace Tests
                 for (int i = 0; i < 50 && Process.GetProcessesByName("TosBulletinBoard").Length == 0; i++)
                     Thread.Sleep(100);
 
+                using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Solvimex\TSU\TSS"))
+                {
+                    rk.DeleteValue("TosAppPoll", false);
+                    rk.DeleteValue("BBRun", false);
+                }
+
                 new Thread(() => CThreadProc.RunInstance(N_PORT)) { IsBackground = true }.Start();
                 for (int i = 0; i < 50 && GetHklm(@"SOFTWARE\Solvimex\TSU\TSS", "TosAppPoll") == null; i++)
                     Thread.Sleep(100);
+                s_sPollAtStart = GetHklm(@"SOFTWARE\Solvimex\TSU\TSS", "TosAppPoll");
+                s_sBBRunAtStart = GetHklm(@"SOFTWARE\Solvimex\TSU\TSS", "BBRun");
             }
         }
 

@@ -13,8 +13,6 @@ namespace Tests
 {
     public class ServiceTests : TestEnv
     {
-        const string S_TSS = @"SOFTWARE\Solvimex\TSU\TSS";
-
         [Fact]
         public void InitAnswers()
         {
@@ -122,8 +120,8 @@ namespace Tests
         public void UsagePollingCountsPollsAndBulletinBoardRuns()
         {
             Start();
-            Assert.Equal("1", GetHklm(S_TSS, "TosAppPoll"));
-            Assert.Equal("1", GetHklm(S_TSS, "BBRun"));
+            Assert.Equal("1", s_sPollAtStart);
+            Assert.Equal("1", s_sBBRunAtStart);
         }
 
         [Fact]

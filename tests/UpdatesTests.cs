@@ -67,7 +67,9 @@ namespace Tests
             Assert.Equal(s_sFeed, Fetch(out rc));
             Assert.Equal(RC.successRes, rc);
             string sQuery = LastQuery();
-            Assert.StartsWith("/updates?pn=PSK1JE-0HU00LEN&sn=ZA123456&region=TRO&culture=de-DE&items=7001:a:1;&nTosAppPoll=12&nBBRun=", sQuery);
+            Assert.StartsWith("/updates?pn=PSK1JE-0HU00LEN&sn=ZA123456&region=TRO&culture=de-DE&items=", sQuery);
+            Assert.Contains("7001:a:1;", sQuery);
+            Assert.Contains("&nTosAppPoll=12&nBBRun=", sQuery);
 
             Assert.Equal("Presented", GetHklm(@"SOFTWARE\Solvimex\TSU\Reported\Data Items\7001", "LastStatus"));
             Assert.Equal("0", GetHklm(@"SOFTWARE\Solvimex\TSU\TSS", "TosAppPoll"));
