@@ -142,8 +142,16 @@ namespace PluginHost
             TabPage tab = FindTab(piSender);
             if (tab != null && bmImage != null)
             {
-                m_imlTabs.Images.Add(bmImage);
-                tab.ImageIndex = m_imlTabs.Images.Count - 1;
+                if (tab.ImageIndex < 0)
+                {
+                    m_imlTabs.Images.Add(bmImage);
+                    tab.ImageIndex = m_imlTabs.Images.Count - 1;
+                }
+                else
+                {
+                    m_imlTabs.Images[tab.ImageIndex] = bmImage; // each tab keeps its one slot
+                    m_tabPlugins.Invalidate();
+                }
             }
         }
 
