@@ -17,11 +17,12 @@ namespace TMachInfo
             try
             {
                 string sEnvAppDataPath = System.Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
+                sPathFile = Path.GetFullPath(sPathFile);
                 if ( string.IsNullOrEmpty(sEnvAppDataPath) == true )
                 {
                     throw new Exception("ALLUSERSPROFILE environment variable not defined!");
                 }
-                else if( !sPathFile.StartsWith( sEnvAppDataPath, true, CultureInfo.InvariantCulture)  )  
+                else if( !sPathFile.StartsWith( Path.GetFullPath(sEnvAppDataPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, true, CultureInfo.InvariantCulture)  )  
                 {
                     throw new UnauthorizedAccessException("Invalid path specified!");
                 }
