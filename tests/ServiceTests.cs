@@ -90,6 +90,15 @@ namespace Tests
             Send(out rc, "File.Delete", sOutside);
             Assert.Equal(RC.accessDenied, rc);
             Assert.True(File.Exists(sOutside));
+            string sSibling = s_sAllUsers + "2";
+            Directory.CreateDirectory(sSibling);
+            File.WriteAllText(Path.Combine(sSibling, "keep.log"), "x");
+            foreach (string sPath in new[] { Path.Combine(s_sAllUsers, "..", Path.GetFileName(sSibling), "keep.log"), Path.Combine(sSibling, "keep.log") })
+            {
+                Send(out rc, "File.Delete", sPath);
+                Assert.Equal(RC.accessDenied, rc);
+            }
+            Assert.True(File.Exists(Path.Combine(sSibling, "keep.log")));
             Send(out rc, "File.Size", sOutside + ".missing");
             Assert.Equal(RC.fileNotFound, rc);
         }
@@ -143,11 +152,13 @@ namespace Tests
 
         /// <summary>
         /// The real start: mono-service runs TMachInfo.exe, with a registry of its own holding only
-        /// nPortBind; SIGTERM calls OnStop, which frees the port.
+        /// nPortBind; SIGTERM calls OnStop, which frees the port. With no Updates key at all, the port
+        /// read gives the default.
         /// </summary>
         [Fact]
         public void StartsUnderMonoServiceAndStopsOnSigterm()
         {
+            Assert.Equal("1233", TMachInfo.CRegFix.getValue(@"SOFTWARE\Solvimex\TSU\NoSuchKey", "nPortBind", "1233"));
             const int nPort = 41234;
             string sDir = Path.Combine(s_sDir, "svc");
             string sUpdates = Path.Combine(sDir, "registry", "LocalMachine", Fixed(@"software\solvimex\tsu\updates").ToLowerInvariant().Replace('\\', '/'));

@@ -34,10 +34,11 @@ namespace TMachInfo
 
             FixSubKey(ref sSubKeyConfig);
 
-            RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
-                                              sSubKeyConfig, true);
-
-            retval = rk.GetValue(sName, sDefault).ToString();
+            using (RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
+                                              sSubKeyConfig, true))
+            {
+                retval = rk == null ? sDefault : rk.GetValue(sName, sDefault).ToString();
+            }
 
             return retval;
         }        
