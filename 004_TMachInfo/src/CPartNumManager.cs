@@ -143,7 +143,7 @@ namespace TMachInfo
             {
                 string strSubKey = S_UPDATES_REG_KEY;
                 CRegFix.FixSubKey( ref strSubKey );
-                strPartNumRst = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\"+strSubKey, S_PART_NUMBER, "");
+                strPartNumRst = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\"+strSubKey, S_PART_NUMBER, "") ?? "";
                 strPartNumRst = strPartNumRst.Trim();
             }
             catch( Exception ) 
