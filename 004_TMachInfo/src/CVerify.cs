@@ -42,6 +42,7 @@ namespace TMachInfo
                     str = rkSub.GetValue(ss).ToString();
                     aList.Add(str);
                 }
+                rkSub.Close();
 
                 string[] strPubKeys =  (string[])aList.ToArray(typeof(string));
                 
@@ -75,7 +76,7 @@ namespace TMachInfo
                 RSACryptoServiceProvider rsaCSP = new RSACryptoServiceProvider();
                 rsaCSP.FromXmlString(sPubKeyXML);
 
-                bReturn = rsaCSP.VerifyData(rgbHash, m_sHashAlgOID, rgbSignature);
+                bReturn = rsaCSP.VerifyHash(rgbHash, m_sHashAlgOID, rgbSignature);
             }
             catch (System.Exception ex)
             {

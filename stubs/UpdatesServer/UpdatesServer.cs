@@ -2,7 +2,7 @@
 // on 127.0.0.1:
 //   UpdatesServer.exe PORT FEED_FILE DATA_DIR
 // GET (any path) answers the feed file signed with the server's own key pair: the base64
-// signature on the first line (RSA over the feed's MD5, as TMachInfo's CVerify checks it), then
+// signature on the first line (RSASSA-PKCS1-v1_5 over the feed with MD5, as CVerify checks it), then
 // the feed; a request sent through a proxy is answered the same. The key pair is made at first
 // start and kept in DATA_DIR/key.xml; DATA_DIR/pubkey.xml is its public key, for
 // Updates\REGION\PubKeys. The URL of the last GET is kept in DATA_DIR/last-query.txt. POST
@@ -89,8 +89,7 @@ namespace UpdatesServer
             {
                 File.WriteAllText(Path.Combine(sDataDir, "last-query.txt"), sUrl);
                 string sFeed = File.ReadAllText(sFeedFile, Encoding.UTF8);
-                byte[] rgbDigest = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(sFeed));
-                sResp = Convert.ToBase64String(rsa.SignData(rgbDigest, "MD5")) + "\n" + sFeed;
+                sResp = Convert.ToBase64String(rsa.SignData(Encoding.UTF8.GetBytes(sFeed), "MD5")) + "\n" + sFeed;
             }
             byte[] rgbResp = Encoding.UTF8.GetBytes(sResp);
             byte[] rgbHead = Encoding.ASCII.GetBytes(string.Format(
