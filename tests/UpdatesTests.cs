@@ -114,6 +114,7 @@ namespace Tests
             Assert.Equal(RC.errValidation, rc);
             Assert.Equal("cached copy", Fetch(out rc, false));
             Assert.Equal(RC.successRes, rc);
+            Assert.Equal("cached copy", ProcCmd(out rc, "Get.UpdatesXML", "0")[0]);
         }
 
         [Fact]
@@ -122,6 +123,8 @@ namespace Tests
             PointAt("http://127.0.0.1:41299/updates", null);
             RC rc;
             Fetch(out rc);
+            Assert.Equal(RC.errNetwork, rc);
+            ProcCmd(out rc, "Get.UpdatesXML", "1");
             Assert.Equal(RC.errNetwork, rc);
             File.Delete(CUpdatesXML.GetCachePath());
             Fetch(out rc, false);

@@ -307,8 +307,8 @@ namespace TMachInfo
 
                     if( sCmdParams.Length == 1 )
                     {   
-                        fPreferNetworkContent = (sCmdParams[0].ToString() == "True" ? true : false);  // Data comes in sometime as "True"/"False", or 1/0
-                       fPreferNetworkContent = Boolean.Parse(sCmdParams[0].ToString());
+                        fPreferNetworkContent = (sCmdParams[0].ToString() == "True" || sCmdParams[0].ToString() == "1");  // Data comes in sometime as "True"/"False", or 1/0
+                        fPreferNetworkContent = Boolean.TryParse(sCmdParams[0].ToString(), out bool fParsed) ? fParsed : fPreferNetworkContent;
                     }
 
                     CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.fileNotFound;
@@ -390,7 +390,7 @@ namespace TMachInfo
             }
             catch( Exception )
             {
-                ;
+                new CSerializeXML().SerializeRespXML(ref sRespXML, CMachInfo.ReturnCode.unknownWMI, new string[1]{""});
             }
 
 
