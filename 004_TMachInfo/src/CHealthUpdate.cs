@@ -35,6 +35,7 @@ namespace TMachInfo
             if (CurrentUserExclusive.WaitOne(500, true) == false)
             {
                 // already running, just punt and return
+                CurrentUserExclusive.Close();
                 return;
             } 
             try
@@ -49,11 +50,14 @@ namespace TMachInfo
                 healthUpdatePost.m_nDelayPostMS     = 500;
                 healthUpdatePost.m_sUpdateURL       = m_sURL;
                 healthUpdatePost.PostLogFiles(2,41);
-
-                CurrentUserExclusive.ReleaseMutex();
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                CurrentUserExclusive.ReleaseMutex();
+                CurrentUserExclusive.Close();
             }
         }
 
@@ -97,6 +101,7 @@ namespace TMachInfo
                 RegistryKey healthKey = Registry.LocalMachine.CreateSubKey(skeyHealth);
                 healthKey.SetValue("sHealthUpdateURL", sURL);
                 healthKey.SetValue("fEnabledHealthUpdate", sfEnabled);
+                healthKey.Close();
                 bool bfEnabled = Boolean.Parse(sfEnabled);
             }
 
