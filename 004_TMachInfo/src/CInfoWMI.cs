@@ -56,7 +56,8 @@ namespace TMachInfo
 
 
             xWriter.WriteStartElement(sSectionWin32);
-            foreach (ManagementObject MgtObj in moSearcher.Get())
+            ManagementObjectCollection moResults = moSearcher.Get();
+            foreach (ManagementObject MgtObj in moResults)
             {
                 foreach (PropertyData pd in MgtObj.Properties)
                 {
@@ -95,8 +96,11 @@ namespace TMachInfo
                     }
 
                 }
+                MgtObj.Dispose();
 
             }
+            moResults.Dispose();
+            moSearcher.Dispose();
             xWriter.WriteEndElement(); 
 
             return true;

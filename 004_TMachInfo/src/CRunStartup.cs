@@ -67,6 +67,7 @@ namespace TMachInfo
                 
                 RegistryKey rkSub = Registry.LocalMachine.OpenSubKey(sSubKey, false);
 			    Object obj = rkSub.GetValue(m_sTSS, null);
+                rkSub.Close();
                 if(obj != null)
                 {
 				    bReturn = true;

@@ -135,13 +135,16 @@ namespace TMachInfo
             while( m_MRE_RequestStop.WaitOne(1000, true) == false );
 
 
-            m_MRE_Stopped.Set();
             try
             {
                 m_SockServer.Shutdown(SocketShutdown.Both);
             }
             catch( Exception ) 
             {}
+            finally
+            {
+                m_SockServer?.Close();
+            }
 
             m_MRE_Stopped.Set();
         }

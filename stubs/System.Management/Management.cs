@@ -9,6 +9,7 @@
 //     </Instance>
 //   </WMI>
 // A Property without Value (and not an array) has a null value. No file gives no instances.
+// Nothing here holds a native resource, so Dispose has nothing to release.
 namespace System.Management
 {
     using System.Collections.Generic;
@@ -47,9 +48,11 @@ namespace System.Management
         public List<QualifierData> Qualifiers { get; } = new List<QualifierData>();
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         public List<PropertyData> Properties { get; } = new List<PropertyData>();
+
+        public void Dispose() { }
 
         public object this[string sName]
         {
@@ -65,11 +68,16 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : List<ManagementObject> { }
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose() { }
+    }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string m_sQuery;
+
+        public void Dispose() { }
 
         public ManagementObjectSearcher(string sQuery) { m_sQuery = sQuery; }
 
