@@ -226,6 +226,7 @@ namespace Alerts
             Rectangle rectImageBounds = new Rectangle(args.Bounds.X + 3, args.Bounds.Y + nImgVertMargin, newspaperBmp.Size.Width, newspaperBmp.Size.Height);
 
             args.Graphics.DrawImage(newspaperBmp, rectImageBounds, 0, 0, newspaperBmp.Width, newspaperBmp.Height, GraphicsUnit.Pixel, imgAttr);
+            imgAttr.Dispose();
 
             // draw the text
             RectangleF rectTextBounds = new RectangleF(args.Bounds.Left + 25, args.Bounds.Top + N_LBOX_VERT_MARGIN, args.Bounds.Width - 25, args.Bounds.Height - N_LBOX_VERT_MARGIN);
@@ -237,7 +238,10 @@ namespace Alerts
             {
                 clrTextColor = CLR_SOLVIMEX_RED;
             }
-            args.Graphics.DrawString(alt.ToString(), this.Font, new SolidBrush(clrTextColor), rectTextBounds);
+            using (SolidBrush brushText = new SolidBrush(clrTextColor))
+            {
+                args.Graphics.DrawString(alt.ToString(), this.Font, brushText, rectTextBounds);
+            }
         }
 
         private void Alerts_DrawItem(object sender, DrawItemEventArgs args)
@@ -256,7 +260,10 @@ namespace Alerts
             if (alt == null) // cast alert failed
             {
                 object itemValue = lbAlertBox.Items[args.Index];
-                g.DrawString(itemValue.ToString(), this.Font, new SolidBrush(args.ForeColor), args.Bounds);
+                using (SolidBrush brushText = new SolidBrush(args.ForeColor))
+                {
+                    g.DrawString(itemValue.ToString(), this.Font, brushText, args.Bounds);
+                }
                 return;
             }
 
