@@ -13,12 +13,10 @@ namespace libTMachInfo
     /// </summary>
     public class CMachInfo
     {
-        /// <summary>The rc that the service's answers carry. The three success names are one value.</summary>
+        /// <summary>The rc that the service's answers carry.</summary>
         public enum ReturnCode
         {
-            successRes = 0,
             Success = 0,
-            NoError = 0,
             fileNotFound,
             accessDenied,
             unknownWMI,
@@ -43,10 +41,10 @@ namespace libTMachInfo
                 IPEndPoint epFrom = null;
                 string sRespXML = Encoding.UTF8.GetString(udp.Receive(ref epFrom));
 
-                ReturnCode rc = ReturnCode.successRes;
+                ReturnCode rc = ReturnCode.Success;
                 string[] sValues = null;
                 id.DeSerializeRespXML(ref rc, ref sValues, sRespXML);
-                if (rc != ReturnCode.successRes)
+                if (rc != ReturnCode.Success)
                 {
                     throw new ApplicationException(string.Format("{0} failed: {1}", sCmdName, rc));
                 }

@@ -17,7 +17,7 @@ namespace Tests
         {
             RC rc;
             string[] sValues = ProcCmd(out rc, sCmd, sParams);
-            Assert.Equal(RC.successRes, rc);
+            Assert.Equal(RC.Success, rc);
             return sValues;
         }
 

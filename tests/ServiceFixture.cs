@@ -81,7 +81,7 @@ namespace Tests
                 byte[] rgTx = Encoding.ASCII.GetBytes(sCmdXML);
                 udp.Send(rgTx, rgTx.Length, new IPEndPoint(IPAddress.Loopback, nPort));
                 IPEndPoint ep = null;
-                CMachInfo.ReturnCode rc = 0;
+                CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
                 sValues = null;
                 id.DeSerializeRespXML(ref rc, ref sValues, Encoding.UTF8.GetString(udp.Receive(ref ep)));
                 return rc;
@@ -94,7 +94,7 @@ namespace Tests
             CSerializeXML id = new CSerializeXML();
             string sCmdXML = null;
             id.SerializeCmdXML(ref sCmdXML, sCmd, sParams);
-            rc = 0;
+            rc = CMachInfo.ReturnCode.Success;
             string[] sValues = null;
             id.DeSerializeRespXML(ref rc, ref sValues, new CProcCmd().ProcCmd(sCmdXML));
             return sValues;

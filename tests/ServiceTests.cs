@@ -18,7 +18,7 @@ namespace Tests
         {
             RC rc;
             Assert.Equal("0", Send(out rc, "Init"));
-            Assert.Equal(RC.successRes, rc);
+            Assert.Equal(RC.Success, rc);
         }
 
         [Fact]

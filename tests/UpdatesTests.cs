@@ -65,7 +65,7 @@ namespace Tests
 
             RC rc;
             Assert.Equal(s_sFeed, Fetch(out rc));
-            Assert.Equal(RC.successRes, rc);
+            Assert.Equal(RC.Success, rc);
             string sQuery = LastQuery();
             Assert.StartsWith("/updates?pn=PSK1JE-0HU00LEN&sn=ZA123456&region=TRO&culture=de-DE&items=", sQuery);
             Assert.Contains("7001:a:1;", sQuery);
@@ -113,7 +113,7 @@ namespace Tests
             Assert.Equal("", Fetch(out rc));
             Assert.Equal(RC.errValidation, rc);
             Assert.Equal("cached copy", Fetch(out rc, false));
-            Assert.Equal(RC.successRes, rc);
+            Assert.Equal(RC.Success, rc);
             Assert.Equal("cached copy", ProcCmd(out rc, "Get.UpdatesXML", "0")[0]);
         }
 

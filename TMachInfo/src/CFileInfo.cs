@@ -13,7 +13,7 @@ namespace TMachInfo
     {
         public CMachInfo.ReturnCode DeleteFile(string sPathFile)
         {
-            CMachInfo.ReturnCode rc = 0;
+            CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
             try
             {
                 string sEnvAppDataPath = System.Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
@@ -60,7 +60,7 @@ namespace TMachInfo
         public CMachInfo.ReturnCode GetFileSize(ref long nSizeFile, string sFilePath)
         {
             nSizeFile = 0;
-            CMachInfo.ReturnCode rc = 0;
+            CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
             try
             {
@@ -91,7 +91,7 @@ namespace TMachInfo
         public CMachInfo.ReturnCode GetFileDateTime(ref string sDateOut, string sFilePath) 
         {
           
-            CMachInfo.ReturnCode rc = 0;
+            CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
             DateTime dateOut = System.DateTime.Now;
 
             try
@@ -121,7 +121,7 @@ namespace TMachInfo
         /// <returns>Return code</returns>
         public CMachInfo.ReturnCode GetFileVersion(ref string sVerOut, string sFilePath)
         {
-            CMachInfo.ReturnCode rc = 0;
+            CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
             try
             {

@@ -58,7 +58,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Battery.SerialNum.ACPI" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     string sBatteryNum = sCmdParams[0];
                     uint nBatteryNum = Convert.ToUInt32(sBatteryNum);
@@ -71,7 +71,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Battery.SerialNum.WMI" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     
                     CBatteryWMI clsBattery = new CBatteryWMI();
@@ -81,7 +81,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Date.FirstBoot" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     CFirstBoot clsDate = new CFirstBoot();
                     string sRetVal = clsDate.getDateFirstBoot();
@@ -90,7 +90,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Enable.Run" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
                     string sPath = "$Revision: 1.74 $";
 
                     if( sCmdParams.Length > 0 )
@@ -166,7 +166,7 @@ namespace TMachInfo
                     GetInfoWMI_XML( ref sInfoWMI );
                     CCmdGet clsCmdGet = new CCmdGet();
                     string sRetVal = clsCmdGet.GetValueWMI( sCmdParams[0], sInfoWMI);
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
                 }
@@ -186,7 +186,7 @@ namespace TMachInfo
                         astrValues = new string[1]{""};
                     }
 
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     id.SerializeRespXML(ref sRespXML, rc, astrValues);
                 }
@@ -199,7 +199,7 @@ namespace TMachInfo
                 //-------------------------------------------
                 else if( sCmdName == "Reg.Read" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
                     string sRetVal = "";
 
                     if( sCmdParams.Length == 2 )
@@ -212,7 +212,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Reg.Write" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
                     if( sCmdParams.Length == 3 )
                     {
                         CCmdReg clsReg = new CCmdReg();
@@ -223,7 +223,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Reg.WriteDword" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
                     if( sCmdParams.Length == 3 )
                     {
                         CCmdReg clsReg = new CCmdReg();
@@ -234,7 +234,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Reg.EnumRegSubKeys" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     string[] sArRegKeys = null;
                     if( sCmdParams.Length == 1 )
@@ -254,7 +254,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Reg.EnumRegNames" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     string[] sArRegNames = null;
                     if( sCmdParams.Length == 1)
@@ -274,7 +274,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Reg.Delete" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
                     if( sCmdParams.Length == 2 )
                     {
                         CCmdReg clsReg = new CCmdReg();
@@ -288,7 +288,7 @@ namespace TMachInfo
                 //-------------------------------------------
                 else if( sCmdName == "Region" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     // WMI
                     string sInfoWMI = "";
@@ -329,7 +329,7 @@ namespace TMachInfo
                         {
                             if( sContent != null )
                             {
-                                rc = CMachInfo.ReturnCode.successRes;
+                                rc = CMachInfo.ReturnCode.Success;
                             }
                             else 
                             {
@@ -354,7 +354,7 @@ namespace TMachInfo
                         CUpdatesXML uxml = new CUpdatesXML();
                         if( uxml.GetUpdatesFromCache(ref sContent) )
                         {
-                            rc = CMachInfo.ReturnCode.successRes;
+                            rc = CMachInfo.ReturnCode.Success;
                         }
                     }
 
@@ -362,7 +362,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Set.CultureInfo" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     if( sCmdParams.Length == 1 )
                     {
@@ -372,7 +372,7 @@ namespace TMachInfo
                 }
                 else if( sCmdName == "Set.ProxyURI" )
                 {
-                    CMachInfo.ReturnCode rc = 0;
+                    CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
                     if( sCmdParams.Length == 1 )
                     {

@@ -35,7 +35,7 @@ namespace TMachInfo
         {
             CCmdReg cmdReg = new CCmdReg();
 
-            CMachInfo.ReturnCode retCode = CMachInfo.ReturnCode.NoError;
+            CMachInfo.ReturnCode retCode = CMachInfo.ReturnCode.Success;
 
             foreach (string sProcName in m_hashProcessReg.Keys)
             {
@@ -45,7 +45,7 @@ namespace TMachInfo
                 retCode = cmdReg.ReadReg(ref sCount, sRegKeyBase, sRegKeyName);
 
                 int iCount;
-                if (retCode == CMachInfo.ReturnCode.NoError)
+                if (retCode == CMachInfo.ReturnCode.Success)
                 {
                     iCount = Convert.ToInt32(sCount);
                 }
@@ -65,7 +65,7 @@ namespace TMachInfo
            String sPollCount = "";
            retCode = cmdReg.ReadReg(ref sPollCount, sRegKeyBase, sRegKeyPollCount);
            int iPollCount;
-           if (retCode != CMachInfo.ReturnCode.NoError)
+           if (retCode != CMachInfo.ReturnCode.Success)
            {
                iPollCount = 0;
            }
@@ -90,11 +90,11 @@ namespace TMachInfo
 
             CCmdReg  cmdReg = new CCmdReg();
 
-            CMachInfo.ReturnCode retCode = CMachInfo.ReturnCode.NoError;
+            CMachInfo.ReturnCode retCode = CMachInfo.ReturnCode.Success;
             
             String  sPollCount = "";
             retCode = cmdReg.ReadReg(ref sPollCount, sRegKeyBase, sRegKeyPollCount);
-            if (retCode != CMachInfo.ReturnCode.NoError)
+            if (retCode != CMachInfo.ReturnCode.Success)
             {
                 sPollCount = "0";
             }
@@ -108,7 +108,7 @@ namespace TMachInfo
                 string sRegKeyName = (string)m_hashProcessReg[sProcName];
 
                 retCode = cmdReg.ReadReg(ref sCount, sRegKeyBase, sRegKeyName);
-                if (retCode != CMachInfo.ReturnCode.NoError)
+                if (retCode != CMachInfo.ReturnCode.Success)
                 {
                     sCount = "0";
                 }
@@ -125,7 +125,7 @@ namespace TMachInfo
         public void ResetProcessCounts()
         {
             CCmdReg cmdReg = new CCmdReg();
-            CMachInfo.ReturnCode retCode = CMachInfo.ReturnCode.NoError;
+            CMachInfo.ReturnCode retCode = CMachInfo.ReturnCode.Success;
 
                retCode = cmdReg.WriteReg(sRegKeyBase, sRegKeyPollCount, "0", RegistryValueKind.DWord);
 

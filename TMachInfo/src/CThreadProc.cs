@@ -159,7 +159,7 @@ namespace TMachInfo
             {
                 CCmdReg clsReg = new CCmdReg();
                 libTMachInfo.CMachInfo.ReturnCode rc = clsReg.ReadReg(ref sRetVal, hive, regname);
-                if (rc == libTMachInfo.CMachInfo.ReturnCode.successRes)
+                if (rc == libTMachInfo.CMachInfo.ReturnCode.Success)
                 {
                    int iAccepted = int.Parse(sRetVal);
                    fAccepted = iAccepted > 0;
