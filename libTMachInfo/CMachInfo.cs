@@ -29,9 +29,9 @@ namespace libTMachInfo
         private string[] SendCmd(string sCmdName, params string[] sCmdParams)
         {
             int nPort = int.Parse(CRegFix.getValue(@"SOFTWARE\Solvimex\TSU\Updates", "nPortBind", "1233"));
-            CSerializeXML id = new CSerializeXML();
+            CSerializeXML clsXML = new CSerializeXML();
             string sCmdXML = null;
-            id.SerializeCmdXML(ref sCmdXML, sCmdName, sCmdParams);
+            clsXML.SerializeCmdXML(ref sCmdXML, sCmdName, sCmdParams);
 
             using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
@@ -43,7 +43,7 @@ namespace libTMachInfo
 
                 ReturnCode rc = ReturnCode.Success;
                 string[] sValues = null;
-                id.DeSerializeRespXML(ref rc, ref sValues, sRespXML);
+                clsXML.DeSerializeRespXML(ref rc, ref sValues, sRespXML);
                 if (rc != ReturnCode.Success)
                 {
                     throw new ApplicationException(string.Format("{0} failed: {1}", sCmdName, rc));

@@ -72,9 +72,9 @@ namespace Tests
 
         public static CMachInfo.ReturnCode Send(out string[] sValues, int nPort, string sCmd, params string[] sParams)
         {
-            CSerializeXML id = new CSerializeXML();
+            CSerializeXML clsXML = new CSerializeXML();
             string sCmdXML = null;
-            id.SerializeCmdXML(ref sCmdXML, sCmd, sParams);
+            clsXML.SerializeCmdXML(ref sCmdXML, sCmd, sParams);
             using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 udp.Client.ReceiveTimeout = 10000;
@@ -83,7 +83,7 @@ namespace Tests
                 IPEndPoint ep = null;
                 CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
                 sValues = null;
-                id.DeSerializeRespXML(ref rc, ref sValues, Encoding.UTF8.GetString(udp.Receive(ref ep)));
+                clsXML.DeSerializeRespXML(ref rc, ref sValues, Encoding.UTF8.GetString(udp.Receive(ref ep)));
                 return rc;
             }
         }
@@ -91,12 +91,12 @@ namespace Tests
         /// <summary>Hands a command to CProcCmd as the engine does.</summary>
         public static string[] ProcCmd(out CMachInfo.ReturnCode rc, string sCmd, params string[] sParams)
         {
-            CSerializeXML id = new CSerializeXML();
+            CSerializeXML clsXML = new CSerializeXML();
             string sCmdXML = null;
-            id.SerializeCmdXML(ref sCmdXML, sCmd, sParams);
+            clsXML.SerializeCmdXML(ref sCmdXML, sCmd, sParams);
             rc = CMachInfo.ReturnCode.Success;
             string[] sValues = null;
-            id.DeSerializeRespXML(ref rc, ref sValues, new CProcCmd().ProcCmd(sCmdXML));
+            clsXML.DeSerializeRespXML(ref rc, ref sValues, new CProcCmd().ProcCmd(sCmdXML));
             return sValues;
         }
 

@@ -26,16 +26,16 @@ namespace TMachInfo
         /// The Global mutex allows only one posting run at a time across all sessions. A run that
         /// cannot get it within 500 ms returns without posting.
         /// </summary>
-        public static void __UpdateThread()
+        public static void UpdateThread()
         {
             bool AlreadyLaunched;
             String sInstanceName = "Global\\TMachInfo.HealthUpdateThread";
-            Mutex CurrentUserExclusive = new Mutex(false, sInstanceName, out AlreadyLaunched);
+            Mutex mutexExclusive = new Mutex(false, sInstanceName, out AlreadyLaunched);
 
-            if (CurrentUserExclusive.WaitOne(500, true) == false)
+            if (mutexExclusive.WaitOne(500, true) == false)
             {
                 // already running, just punt and return
-                CurrentUserExclusive.Close();
+                mutexExclusive.Close();
                 return;
             } 
             try
@@ -56,8 +56,8 @@ namespace TMachInfo
             }
             finally
             {
-                CurrentUserExclusive.ReleaseMutex();
-                CurrentUserExclusive.Close();
+                mutexExclusive.ReleaseMutex();
+                mutexExclusive.Close();
             }
         }
 
@@ -80,7 +80,7 @@ namespace TMachInfo
                 m_sNumPart  = sPartNum;
                 m_sNumSer   = sSerNum;
 
-                Thread thread = new Thread(__UpdateThread);
+                Thread thread = new Thread(UpdateThread);
                 thread.Start();
                 
             }

@@ -81,7 +81,7 @@ namespace TMachInfo
                         break;
 
                     default:
-                        throw new NotSupportedException("Unrecognized eTypeType value!");
+                        throw new NotSupportedException("Unrecognized eItemType value!");
                 }
                 return c;
             }
@@ -334,13 +334,13 @@ namespace TMachInfo
         {
             CCmdReg cmdReg = new CCmdReg();
 
-            String[] saAlertIDs = null;
+            String[] saSwUpdateIDs = null;
 
-            CMachInfo.ReturnCode rcode = cmdReg.EnumRegSubKeys(ref saAlertIDs, S_SWUPDATES_REGPATH);
+            CMachInfo.ReturnCode rcode = cmdReg.EnumRegSubKeys(ref saSwUpdateIDs, S_SWUPDATES_REGPATH);
             if (rcode == CMachInfo.ReturnCode.Success)
             {
                 ItemStatus itemStatus;
-                foreach (string sSwUpdateID in saAlertIDs)
+                foreach (string sSwUpdateID in saSwUpdateIDs)
                 {
                     if (ProcessSwUpdate(out itemStatus, sSwUpdateID) == true)
                     {
