@@ -107,8 +107,6 @@ namespace PCHealthInfo {
 
 			tsTracer.TraceInformation( "[PrimaryWorker] ==>" );
 
-			BackgroundWorker bwThread = (BackgroundWorker)oSender;
-
 			tsTracer.TraceInformation( "[PrimaryWorker] <==" );
 		}
 
@@ -164,12 +162,12 @@ namespace PCHealthInfo {
 			tsTracer.TraceInformation( "[PCHealthEnabled] ==>" );
 
 			int nProperty = 0;
-			CMachInfo o_cMachInfo = new CMachInfo();
-			o_cMachInfo.ReadRegistry( ref nProperty , @"HKLM\Software\Solvimex\TPHM" , "Active" );
+			CMachInfo oCMI = new CMachInfo();
+			oCMI.ReadRegistry( ref nProperty , @"HKLM\Software\Solvimex\TPHM" , "Active" );
 
 			// Only the value 2 means active. Exceptions from reading the registry are not caught
 			// here and turn Init into a Failure.
-			bool bEnabled = (nProperty == 2) ? true : false;
+			bool bEnabled = nProperty == 2;
 
 			tsTracer.TraceInformation( "[PCHealthEnabled] <== bEnabled [{0}]" , bEnabled );
 			return bEnabled;

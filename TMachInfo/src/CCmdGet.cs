@@ -25,9 +25,7 @@ namespace TMachInfo
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.LoadXml(sInfoWMI_XML);
                 XmlNode xmlNode = xmlDoc.SelectSingleNode(sNameXPATH);
-                String sName = xmlNode.Name;
-                String sInnerText = xmlNode.InnerText;
-                sValue = sInnerText;
+                sValue = xmlNode.InnerText;
             }
             catch (Exception)
             {
@@ -50,13 +48,9 @@ namespace TMachInfo
                 XmlNodeList xmlNodes = xmlDoc.SelectNodes(sNameXPATH);
                 sEntries = new string[xmlNodes.Count];
                 int i = 0;
-                String s;
                 foreach (XmlNode node in xmlNodes)
                 {
-                    String sName = node.Name;
-                    String sInnerText = node.InnerText;
-                    s = sInnerText;
-                    sEntries[i++] = s;
+                    sEntries[i++] = node.InnerText;
                 }
             }
             catch (Exception)

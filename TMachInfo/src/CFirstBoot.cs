@@ -25,12 +25,7 @@ namespace TMachInfo
         const String S_FBD_SOURCE_NONE      = "None"; 
         String GetFBDFromBIOS()
         {
-            String sFBD = "";
-            
-            TBIOSCall BIOSCall = new TBIOSCall();
-            sFBD = BIOSCall.GetFirstBootDate();
-
-            return sFBD;
+            return new TBIOSCall().GetFirstBootDate();
         }
 
 

@@ -32,8 +32,6 @@ namespace TMachInfo
 
                 xWriter.WriteElementString("SKU", "StockKeepingUnit.TBD");
 
-                Assembly assembly = Assembly.GetExecutingAssembly();
-                CultureInfo cultureInfo = assembly.GetName().CultureInfo;
                 xWriter.WriteElementString("CultureInfo", CultureInfo.CurrentCulture.ToString());
 
                 xWriter.WriteEndElement(); 
@@ -72,17 +70,17 @@ namespace TMachInfo
 
 
                         string sType = pd.Type.ToString();
-                        xWriter.WriteAttributeString("Type", pd.Type.ToString());
+                        xWriter.WriteAttributeString("Type", sType);
                         if (pd.IsArray)
                         {
                             xWriter.WriteAttributeString("IsArray", pd.IsArray.ToString());
                             if (sType == "String")
                             {
-                                object[] m_aValue = (object[]) pd.Value;
-                                xWriter.WriteAttributeString("Length", m_aValue.Length.ToString());
-                                for (int i2 = 0; i2 < m_aValue.Length; i2++)
+                                object[] aValue = (object[]) pd.Value;
+                                xWriter.WriteAttributeString("Length", aValue.Length.ToString());
+                                for (int i = 0; i < aValue.Length; i++)
                                 {
-                                    xWriter.WriteElementString(sType, m_aValue[i2].ToString());
+                                    xWriter.WriteElementString(sType, aValue[i].ToString());
                                 }
                             }
                         }
@@ -116,7 +114,6 @@ namespace TMachInfo
             // matches the UTF8 decoding below.
             XmlTextWriter xWriter = new XmlTextWriter(xStream, null);
             xWriter.Namespaces = true;
-            xWriter.Formatting = Formatting.None;
             xWriter.Formatting = System.Xml.Formatting.Indented;
 
             xWriter.WriteStartDocument();

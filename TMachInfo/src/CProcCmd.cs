@@ -45,16 +45,16 @@ namespace TMachInfo
             try
             {
 
-                CSerializeXML id = new CSerializeXML();
+                CSerializeXML clsXML = new CSerializeXML();
 
                 string sCmdName = null;
                 string[] sCmdParams = null;
 
-                id.DeSerializeCmdXML(ref sCmdName, ref sCmdParams, sCmdXML);
+                clsXML.DeSerializeCmdXML(ref sCmdName, ref sCmdParams, sCmdXML);
 
                 if( sCmdName == "Init" )
                 {
-                    id.SerializeRespXML(ref sRespXML, 0, new string[1]{((int)m_cImport).ToString()});
+                    clsXML.SerializeRespXML(ref sRespXML, CMachInfo.ReturnCode.Success, new string[1]{m_cImport.ToString()});
                 }
                 else if( sCmdName == "Battery.SerialNum.ACPI" )
                 {
@@ -67,7 +67,7 @@ namespace TMachInfo
                     CBatteryACPI clsBattery = new CBatteryACPI();
                     string sRetVal = clsBattery.GetBatterySerialNumber(nBatteryNum);
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
                 }
                 else if( sCmdName == "Battery.SerialNum.WMI" )
                 {
@@ -77,7 +77,7 @@ namespace TMachInfo
                     CBatteryWMI clsBattery = new CBatteryWMI();
                     string sRetVal = clsBattery.GetBatterySerialNumber();
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
                 }
                 else if( sCmdName == "Date.FirstBoot" )
                 {
@@ -86,7 +86,7 @@ namespace TMachInfo
                     CFirstBoot clsDate = new CFirstBoot();
                     string sRetVal = clsDate.getDateFirstBoot();
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
                 }
                 else if( sCmdName == "Enable.Run" )
                 {
@@ -118,7 +118,7 @@ namespace TMachInfo
                         }
                     }
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sPath});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sPath});
                 }
                 else if( sCmdName == "File.Delete" )
                 {
@@ -127,7 +127,7 @@ namespace TMachInfo
                     CFileInfo c = new CFileInfo();
                     CMachInfo.ReturnCode rc = c.DeleteFile(sPathFile);
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
                 }
                 else if( sCmdName == "File.Ver" )
                 {
@@ -136,7 +136,7 @@ namespace TMachInfo
                     string sVer = "";
                     CMachInfo.ReturnCode rc = c.GetFileVersion(ref sVer, sCmdParams[0]);
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sVer} );
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sVer} );
                 }
                 else if( sCmdName == "File.DateTime" )
                 {
@@ -145,7 +145,7 @@ namespace TMachInfo
                     string sFileDateTime = "";
                     CMachInfo.ReturnCode rc = c.GetFileDateTime(ref sFileDateTime, sCmdParams[0]);
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sFileDateTime});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sFileDateTime});
                 }
                 else if( sCmdName == "File.Size" )
                 {
@@ -154,7 +154,7 @@ namespace TMachInfo
                     long nFileSize = 0;
                     CMachInfo.ReturnCode rc = c.GetFileSize(ref nFileSize, sCmdParams[0]);
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{nFileSize.ToString()} );
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{nFileSize.ToString()} );
                 }
                 //----------------------------------------------
                 // WMI start
@@ -168,7 +168,7 @@ namespace TMachInfo
                     string sRetVal = clsCmdGet.GetValueWMI( sCmdParams[0], sInfoWMI);
                     CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
                 }
                 else if( sCmdName == "GetValuesWMI" )
                 {
@@ -188,7 +188,7 @@ namespace TMachInfo
 
                     CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.Success;
 
-                    id.SerializeRespXML(ref sRespXML, rc, astrValues);
+                    clsXML.SerializeRespXML(ref sRespXML, rc, astrValues);
                 }
                 //----------------------------------------------
                 // WMI end
@@ -208,7 +208,7 @@ namespace TMachInfo
                         rc = clsReg.ReadReg(ref sRetVal, sCmdParams[0], sCmdParams[1]);
                     }
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
                 }
                 else if( sCmdName == "Reg.Write" )
                 {
@@ -219,7 +219,7 @@ namespace TMachInfo
                         rc = clsReg.WriteReg(sCmdParams[0], sCmdParams[1], sCmdParams[2], RegistryValueKind.String);
                     }
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
                 }
                 else if( sCmdName == "Reg.WriteDword" )
                 {
@@ -230,7 +230,7 @@ namespace TMachInfo
                         rc = clsReg.WriteReg(sCmdParams[0], sCmdParams[1], sCmdParams[2], RegistryValueKind.DWord);
                     }
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
                 }
                 else if( sCmdName == "Reg.EnumRegSubKeys" )
                 {
@@ -245,11 +245,11 @@ namespace TMachInfo
 
                     if( sArRegKeys != null )
                     {
-                        id.SerializeRespXML(ref sRespXML, rc, sArRegKeys);
+                        clsXML.SerializeRespXML(ref sRespXML, rc, sArRegKeys);
                     }
                     else
                     {
-                        id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                        clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
                     }
                 }
                 else if( sCmdName == "Reg.EnumRegNames" )
@@ -265,11 +265,11 @@ namespace TMachInfo
 
                     if( sArRegNames != null )
                     {
-                        id.SerializeRespXML(ref sRespXML, rc, sArRegNames );
+                        clsXML.SerializeRespXML(ref sRespXML, rc, sArRegNames );
                     }
                     else
                     {
-                        id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                        clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
                     }
                 }
                 else if( sCmdName == "Reg.Delete" )
@@ -281,7 +281,7 @@ namespace TMachInfo
                         rc = clsReg.DelReg(sCmdParams[0], sCmdParams[1]);
                     }
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{rc.ToString()});
                 }
                 //-------------------------------------------
                 // Registry End
@@ -298,7 +298,7 @@ namespace TMachInfo
                     pnm.Initialize(sInfoWMI);
 
                     string sRetVal = pnm.Region;
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sRetVal});
                 }
                 else if( sCmdName == "Get.UpdatesXML" )
                 {
@@ -307,8 +307,8 @@ namespace TMachInfo
 
                     if( sCmdParams.Length == 1 )
                     {   
-                        fPreferNetworkContent = (sCmdParams[0].ToString() == "True" || sCmdParams[0].ToString() == "1");  // Data comes in sometime as "True"/"False", or 1/0
-                        fPreferNetworkContent = Boolean.TryParse(sCmdParams[0].ToString(), out bool fParsed) ? fParsed : fPreferNetworkContent;
+                        fPreferNetworkContent = (sCmdParams[0] == "True" || sCmdParams[0] == "1");  // Data comes in sometime as "True"/"False", or 1/0
+                        fPreferNetworkContent = Boolean.TryParse(sCmdParams[0], out bool fParsed) ? fParsed : fPreferNetworkContent;
                     }
 
                     CMachInfo.ReturnCode rc = CMachInfo.ReturnCode.fileNotFound;
@@ -358,7 +358,7 @@ namespace TMachInfo
                         }
                     }
 
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{sContent});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{sContent});
                 }
                 else if( sCmdName == "Set.CultureInfo" )
                 {
@@ -368,7 +368,7 @@ namespace TMachInfo
                     {
                         m_sCultureInfoPreferred = sCmdParams[0];
                     }
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{m_sCultureInfoPreferred});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{m_sCultureInfoPreferred});
                 }
                 else if( sCmdName == "Set.ProxyURI" )
                 {
@@ -385,7 +385,7 @@ namespace TMachInfo
                             m_sProxyURI = null;
                         }
                     }
-                    id.SerializeRespXML(ref sRespXML, rc, new string[1]{m_sProxyURI ?? "none"});
+                    clsXML.SerializeRespXML(ref sRespXML, rc, new string[1]{m_sProxyURI ?? "none"});
                 }
             }
             catch( Exception )

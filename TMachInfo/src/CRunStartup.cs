@@ -83,12 +83,7 @@ namespace TMachInfo
 
         public bool GetDirService(ref string sDir)
 	    {
-            string sTest = this.GetType().Assembly.CodeBase;
-
-            sTest = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-
-            sTest = Path.GetDirectoryName(this.GetType().Assembly.CodeBase);
-            sDir = sTest.Replace(@"file:\", "");
+            sDir = Path.GetDirectoryName(this.GetType().Assembly.CodeBase).Replace(@"file:\", "");
 		    return true;
 	    }
 

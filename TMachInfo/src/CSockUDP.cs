@@ -33,8 +33,7 @@ namespace TMachInfo
 
         public void SetupCallback(AsyncCallback pCallback)
         {
-            IPEndPoint receivedEP = new IPEndPoint(IPAddress.Any, 0);
-            EndPoint recvdfromEP = (EndPoint)receivedEP;
+            EndPoint recvdfromEP = new IPEndPoint(IPAddress.Any, 0);
             
             m_AsyncResult = m_Sock.BeginReceiveFrom(m_rgbDataRx, 0, m_rgbDataRx.Length, 
                                         SocketFlags.None, ref recvdfromEP, pCallback, null);
@@ -55,7 +54,7 @@ namespace TMachInfo
 
             IPEndPoint pToBind = new IPEndPoint(IPAddress.Parse(sAddrBind), nPortBind);
 
-            m_Sock.Bind((EndPoint)pToBind );
+            m_Sock.Bind(pToBind);
 
 
             m_Sock.ReceiveBufferSize = m_nReceiveBufferSize;

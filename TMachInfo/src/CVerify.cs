@@ -35,18 +35,14 @@ namespace TMachInfo
 
                 ArrayList aList = new ArrayList();
 
-                string[] ValueKey = rkSub.GetValueNames();
-                string str;
-                foreach (string ss in ValueKey)
+                string[] sValueNames = rkSub.GetValueNames();
+                foreach (string sName in sValueNames)
                 {
-                    str = rkSub.GetValue(ss).ToString();
-                    aList.Add(str);
+                    aList.Add(rkSub.GetValue(sName).ToString());
                 }
                 rkSub.Close();
 
-                string[] strPubKeys =  (string[])aList.ToArray(typeof(string));
-                
-                return strPubKeys;
+                return (string[])aList.ToArray(typeof(string));
             }
         }
 

@@ -59,9 +59,7 @@ namespace TMachInfo
                     }
                 }
 
-                System.Threading.Thread.Sleep(2000);
-
-                System.Threading.Thread.Sleep(1000);
+                System.Threading.Thread.Sleep(3000);
             }
         }
 
