@@ -17,7 +17,7 @@ namespace Tests
     /// </summary>
     public class ServiceFixture : TestEnv
     {
-        public const int N_PORT = 41233;
+        public const int N_PORT = 21233;
         static bool s_fStarted;
         /// <summary>TosAppPoll and BBRun right after the engine's first poll.</summary>
         public static string s_sPollAtStart, s_sBBRunAtStart;

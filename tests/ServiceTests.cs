@@ -159,7 +159,7 @@ namespace Tests
         public void StartsUnderMonoServiceAndStopsOnSigterm()
         {
             Assert.Equal("1233", TMachInfo.CRegFix.getValue(@"SOFTWARE\Solvimex\TSU\NoSuchKey", "nPortBind", "1233"));
-            const int nPort = 41234;
+            const int nPort = 21234;
             string sDir = Path.Combine(s_sDir, "svc");
             string sUpdates = Path.Combine(sDir, "registry", "LocalMachine", Fixed(@"software\solvimex\tsu\updates").ToLowerInvariant().Replace('\\', '/'));
             Directory.CreateDirectory(sUpdates);
